@@ -1,5 +1,5 @@
 using System;
-using AsyncUIBusinessLayer;
+using myAsyncUIBusinessLayer;
 
 namespace ConsoleClient
 {

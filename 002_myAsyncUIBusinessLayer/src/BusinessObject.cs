@@ -61,7 +61,8 @@ namespace myAsyncUIBusinessLayer{
 		public BusinessObjectAsync():base(){Initialize();}
 		private void Initialize(){
 			CallMethod = new delMethod(Method);
-			CallMethod2 = new delMethod2(Method2);}
+			CallMethod2 = new delMethod2(Method2);
+			CallGetNextChunk = new delGetNextChunk(GetNextChunk);}
 			
 		public IAsyncResult OnControlThreadBeginMethod(string append, AsyncCallback callback, object state, Control ctr){
 			object[] args = new object[]{append};
@@ -108,6 +109,24 @@ namespace myAsyncUIBusinessLayer{
 		public int EndMethod2(IAsyncResult ar){
 			AsyncResult m = (AsyncResult)ar;
 			return (int)m.ReturnValue;}
+			
+		public event EventHandler StillWorkingOnRequest;
+		private delegate Customer[] delGetNextChunk(int chunksize);
+		private delGetNextChunk CallGetNextChunk;
+		private Customer[] GetNextChunk(int chunksize){
+			if(StillWorkingOnRequest != null)
+				StillWorkingOnRequest(this, EventArgs.Empty);
+			return base.GetNextChunk(chunksize);}
+			
+		public IAsyncResult BeginGetNextChunk(int chunksize, AsyncCallback callback, object state){
+			object[] args = new object[]{chunksize};
+			AsyncHelper smo = new AsyncHelper();
+			AsyncResult ar = (AsyncResult)smo.QueueCall(CallGetNextChunk, args, callback, state);
+			return ar;}
+		
+		public Customer[] EndGetNextChunk(IAsyncResult ar){
+			AsyncResult m = (AsyncResult)ar;
+			return (Customer[])m.ReturnValue;}
 			
 	}
 	
