@@ -114,9 +114,12 @@ namespace myAsyncUIBusinessLayer{
 		private delegate Customer[] delGetNextChunk(int chunksize);
 		private delGetNextChunk CallGetNextChunk;
 		private Customer[] GetNextChunk(int chunksize){
+			Customer[] chunk = base.GetNextChunk(chunksize);
+			// Raised on the worker before the callback hands the chunk on; raised before the
+			// fetch it would race the caller's own output after BeginGetNextChunk returns.
 			if(StillWorkingOnRequest != null)
 				StillWorkingOnRequest(this, EventArgs.Empty);
-			return base.GetNextChunk(chunksize);}
+			return chunk;}
 			
 		public IAsyncResult BeginGetNextChunk(int chunksize, AsyncCallback callback, object state){
 			object[] args = new object[]{chunksize};
