@@ -235,10 +235,10 @@ namespace myAsyncUIBusinessLayer{
 				this._callback = callback;
 				this._control = control;
 
-				AsynchronizerSimple smo = new AsynchronizerSimple(control, callback, state);
-				// CallBackUI is what runs in the background; it forwards the result to the
+				AsynchronizerSimple smo = new AsynchronizerSimple(new AsyncCallback(CallBackUI), state);
+				// Method runs in the background; CallBackUI then forwards the result to the
 				// caller's callback on the control's thread.
-				return smo.BeginInvoke(new AsyncCallback(CallBackUI), new object[] {append});
+				return smo.BeginInvoke(CallMethod, new object[] {append});
 				}
 				
 				
@@ -258,7 +258,7 @@ namespace myAsyncUIBusinessLayer{
 
 			public IAsyncResult BeginGetNextChunk(Control control, int chunksize, AsyncCallback callback, object state){
 
-				AsynchronizerSimple smo = new AsynchronizerSimple(callback, state);
+				AsynchronizerSimple smo = new AsynchronizerSimple(control, callback, state);
 				return smo.BeginInvoke(CallGetNextChunk, new object[] {chunksize});
 				}
 				
