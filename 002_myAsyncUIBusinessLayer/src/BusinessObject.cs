@@ -98,7 +98,7 @@ namespace myAsyncUIBusinessLayer{
 		private ArrayList CallState = new ArrayList();
 		private ArrayList Args = new ArrayList();
 		private int Method2(string append, int iInt){
-			return 3;}
+			return base.Method2(append, iInt);}
 			
 		public IAsyncResult BeginMethod2(string append, int iInt, AsyncCallback callback, object state){
 			object[] args = new object[]{append, iInt};
@@ -291,7 +291,7 @@ namespace myAsyncUIBusinessLayer{
 		public IAsyncResult BeginMethod(string append, AsyncCallback callback, object state){
 			_AsyncState = state;
 			_CallBack = callback;
-			return _bo.BeginMethod("howdy", new AsyncCallback(CallBack), state);}
+			return _bo.BeginMethod(append, new AsyncCallback(CallBack), state);}
 									
 		public string EndMethod(IAsyncResult ar){
 			return _bo.EndMethod(ar);}
