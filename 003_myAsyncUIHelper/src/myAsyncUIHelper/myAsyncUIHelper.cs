@@ -52,6 +52,7 @@ namespace myAsyncUIHelper
 		internal ManualResetEvent _Event = new ManualResetEvent(false);
 		internal object[] _Params = null;
 		internal object m_ReturnValue = null; 
+		internal Exception m_Exception = null;
 
 		public object AsyncState
 		{
@@ -80,10 +81,15 @@ namespace myAsyncUIHelper
 			}
 		}
 
+		/// <summary>
+		/// Rethrows the exception the delegate threw, if it threw.
+		/// </summary>
 		public object ReturnValue
 		{
 			get
 			{
+				if(m_Exception != null)
+					throw m_Exception;
 				return m_ReturnValue;
 			}
 		}
@@ -141,7 +147,7 @@ namespace myAsyncUIHelper
 				// so waiters are released only after it.
 				_Control.Invoke(_CallBack,new Object[]{_AsyncResult});
 			}
-			else
+			else if (_CallBack != null)
 			{
 				_CallBack(_AsyncResult);
 			}
@@ -151,9 +157,17 @@ namespace myAsyncUIHelper
 
 		internal void CallDelegate(object state)
 		{
-			// An exception from the delegate comes out wrapped in TargetInvocationException.
-			object retvalue = _Delegate.DynamicInvoke(_Params);
-			_AsyncResult.m_ReturnValue = retvalue;
+			// An exception from the delegate comes out wrapped in TargetInvocationException; it is
+			// kept for ReturnValue, and the callback and the wait handle still follow.
+			try
+			{
+				object retvalue = _Delegate.DynamicInvoke(_Params);
+				_AsyncResult.m_ReturnValue = retvalue;
+			}
+			catch(Exception e)
+			{
+				_AsyncResult.m_Exception = e;
+			}
 			CallBackCaller();
 
 		}

@@ -19,6 +19,7 @@ namespace myAsyncUIHelper2
 		protected Delegate m_Method;
 		protected ManualResetEvent m_Event;
 		protected object m_ReturnValue; 
+		protected Exception m_Exception;
 
 		public AsynchronizerResult(object AsyncState ,Delegate method, object[] args)
 		{
@@ -56,16 +57,21 @@ namespace myAsyncUIHelper2
 		public void CallBack(object state)
 		{
 			
-			// The return value is stored before the event is set, so EndInvoke always reads the
-			// finished value.
-			m_ReturnValue  = m_Method.DynamicInvoke(m_Args);
-			// Waiters can wake before m_Completed turns true, so IsCompleted may still read false
-			// just after EndInvoke returns.
-			m_Event.Set();
+			// The return value, or the exception the method threw, is stored before the event is
+			// set, so EndInvoke always reads the finished value.
+			try
+			{
+				m_ReturnValue  = m_Method.DynamicInvoke(m_Args);
+			}
+			catch(Exception e)
+			{
+				m_Exception = e;
+			}
 			lock(this)
 			{	
 				m_Completed = true;
 			}
+			m_Event.Set();
 
 		}
 
@@ -73,6 +79,8 @@ namespace myAsyncUIHelper2
 		{
 			get
 			{
+				if(m_Exception != null)
+					throw m_Exception;
 				return m_ReturnValue;
 			}
 		}
@@ -114,8 +122,7 @@ namespace myAsyncUIHelper2
 			// Takes only results from this class; any other IAsyncResult throws
 			// InvalidCastException.
 			AsynchronizerResult ar = (AsynchronizerResult)result;
-			// Blocks with no timeout; if the method throws on the pool thread the event is never
-			// set and this waits forever.
+			// Blocks with no timeout; if the method threw, reading the result rethrows it.
 			ar.AsyncWaitHandle.WaitOne();
 			// at this point the result is Available
 			return ar.MethodReturnedValue;

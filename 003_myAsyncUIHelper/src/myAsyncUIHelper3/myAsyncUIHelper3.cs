@@ -15,6 +15,7 @@ namespace myAsyncUIHelper3
 		protected Delegate m_Method;
 		protected ManualResetEvent m_Event;
 		protected object m_ReturnValue; 
+		protected Exception m_Exception;
 
 
 		/// <summary>
@@ -79,14 +80,22 @@ namespace myAsyncUIHelper3
 
 		public void DoInvoke(Delegate m, object[] a)
 		{
-			m_ReturnValue  = m.DynamicInvoke(a);
+			try
+			{
+				m_ReturnValue  = m.DynamicInvoke(a);
+			}
+			catch(Exception e)
+			{
+				// Kept for EndInvoke to rethrow, rather than left to end the process.
+				m_Exception = e;
+			}
 			// Waiters wake before the callback runs; with a control, a UI thread blocked in
 			// EndInvoke then lets Control.Invoke go ahead instead of deadlocking.
-			m_Event.Set();
 			lock(this)
 			{	
 				m_Completed = true;
 			}
+			m_Event.Set();
 
 			CallBackCaller();
 		}
@@ -99,10 +108,8 @@ namespace myAsyncUIHelper3
 			{
 				m_Control.Invoke(m_AsyncCallBack,new Object[]{this});
 			}
-			else
+			else if (m_AsyncCallBack != null)
 			{
-				// The callback is called without a null check, so a null callback throws on the
-				// worker thread once the result is already stored.
 				m_AsyncCallBack(this);	
 			}
 		}
@@ -111,6 +118,8 @@ namespace myAsyncUIHelper3
 		{
 			get
 			{
+				if(m_Exception != null)
+					throw m_Exception;
 				return m_ReturnValue;
 			}
 		}
@@ -221,8 +230,6 @@ namespace myAsyncUIHelper3
 		}
 		public IAsyncResult BeginInvoke(Delegate method, object[] args)
 		{
-			// Only the latest result is kept, so with overlapping calls EndInvoke may wait on a
-			// later call than the one passed in.
 			m_SimpleSyncInvokeResult = new AsynchronizerResult(method, args, m_AsyncCallBack, m_AsyncState, this, m_Control);
 			inv= new Invoker(m_SimpleSyncInvokeResult.DoInvoke);
 			// Runs DoInvoke through the delegate's own BeginInvoke, so the caller receives that
@@ -235,11 +242,11 @@ namespace myAsyncUIHelper3
 		/// <param name="result">the result returned by BeginInvoke</param>
 		public object EndInvoke(IAsyncResult result )
 		{
-			// The result from BeginInvoke is never an AsynchronizerResult, so this falls back to
-			// the stored one.
+			// The result from BeginInvoke is never an AsynchronizerResult, so this takes the one
+			// its Invoker was made on; overlapping calls then each get their own.
 			AsynchronizerResult ar = result as AsynchronizerResult;
 			if (ar == null)
-				ar = m_SimpleSyncInvokeResult;
+				ar = (AsynchronizerResult)((Delegate)((System.Runtime.Remoting.Messaging.AsyncResult)result).AsyncDelegate).Target;
 			ar.AsyncWaitHandle.WaitOne();
 			// at this point the result is Available
 			return ar.MethodReturnedValue;
