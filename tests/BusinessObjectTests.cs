@@ -58,5 +58,16 @@ namespace Tests
 			var r = Async.Call(cb => bo.BeginMethod2("x", 42, cb, null), ar => bo.EndMethod2(ar));
 			Assert.Equal(42, r.Result);
 		}
+
+		[Fact]
+		public void EndWaitsForACallStillRunning()
+		{
+			BusinessObjectAsync bo = new BusinessObjectAsync();
+			AsyncCallback cb = delegate { };
+			IAsyncResult m = bo.BeginMethod("a", cb, null), m2 = bo.BeginMethod2("a", 7, cb, null), c = bo.BeginGetNextChunk(2, cb, null);
+			Assert.Equal("asyncstring: a", bo.EndMethod(m));
+			Assert.Equal(7, bo.EndMethod2(m2));
+			Assert.Equal(2, bo.EndGetNextChunk(c).Length);
+		}
 	}
 }

@@ -90,7 +90,8 @@ namespace myAsyncUIBusinessLayer{
 		public override string EndMethod(IAsyncResult ar){
 			AsyncResult m = (AsyncResult)ar;
 			// Only results from this class's Begin calls can be passed in; any other IAsyncResult
-			// throws InvalidCastException at the cast.
+			// throws InvalidCastException at the cast. Before the call completes this waits for it.
+			if(!m.IsCompleted) m.AsyncWaitHandle.WaitOne();
 			return (string)m.ReturnValue;}
 			
 		private delegate int delMethod2(string append, int iInt);
@@ -108,6 +109,7 @@ namespace myAsyncUIBusinessLayer{
 		
 		public int EndMethod2(IAsyncResult ar){
 			AsyncResult m = (AsyncResult)ar;
+			if(!m.IsCompleted) m.AsyncWaitHandle.WaitOne();
 			return (int)m.ReturnValue;}
 			
 		public event EventHandler StillWorkingOnRequest;
@@ -129,6 +131,7 @@ namespace myAsyncUIBusinessLayer{
 		
 		public Customer[] EndGetNextChunk(IAsyncResult ar){
 			AsyncResult m = (AsyncResult)ar;
+			if(!m.IsCompleted) m.AsyncWaitHandle.WaitOne();
 			return (Customer[])m.ReturnValue;}
 			
 	}
