@@ -316,9 +316,7 @@ namespace myAsyncUIBusinessLayer{
 		public IAsyncResult BeginMethod(string append, AsyncCallback callback, object state){
 			_AsyncState = state;
 			_CallBack = callback;
-			// The state handed down is the wrapped object, so ar.AsyncState in the callback is
-			// _bo, while the caller's state is kept in _AsyncState.
-			return _bo.BeginMethod(append, new AsyncCallback(CallBack), _bo);}
+			return _bo.BeginMethod(append, new AsyncCallback(CallBack), state);}
 									
 		public string EndMethod(IAsyncResult ar){
 			return _bo.EndMethod(ar);}
@@ -343,9 +341,7 @@ namespace myAsyncUIBusinessLayer{
 		public IAsyncResult BeginMethod(string append, AsyncCallback callback, object state){
 			_AsyncState = state;
 			_CallBack = callback;
-			// The state handed down is the wrapped object, so ar.AsyncState in the callback is
-			// _bo, while the caller's state is kept in _AsyncState.
-			return _bo.BeginMethod(append, new AsyncCallback(CallBack), _bo);}
+			return _bo.BeginMethod(append, new AsyncCallback(CallBack), state);}
 									
 		public string EndMethod(IAsyncResult ar){
 			return _bo.EndMethod(ar);}
