@@ -67,8 +67,7 @@ namespace myAsyncUIBusinessLayer{
 		public IAsyncResult OnControlThreadBeginMethod(string append, AsyncCallback callback, object state, Control ctr){
 			object[] args = new object[]{append};
 			AsyncHelper smo = new AsyncHelper();
-			AsyncResult ar = (AsyncResult)smo.QueueCallOnUIThread(ctr, CallMethod, args, callback, state);
-			return ar;}	
+			return smo.QueueCallOnUIThread(ctr, CallMethod, args, callback, state);}	
 			
 		
 		private delegate string delMethod(string append);
@@ -83,8 +82,7 @@ namespace myAsyncUIBusinessLayer{
 		public override IAsyncResult BeginMethod(string append, AsyncCallback callback, object state){
 			object[] args = new object[]{append};
 			AsyncHelper smo = new AsyncHelper();
-			AsyncResult ar = (AsyncResult)smo.QueueCall(CallMethod, args, callback, state);
-			return ar;}
+			return smo.QueueCall(CallMethod, args, callback, state);}
 							
 
 		public override string EndMethod(IAsyncResult ar){
@@ -104,8 +102,7 @@ namespace myAsyncUIBusinessLayer{
 		public IAsyncResult BeginMethod2(string append, int iInt, AsyncCallback callback, object state){
 			object[] args = new object[]{append, iInt};
 			AsyncHelper smo = new AsyncHelper();
-			AsyncResult ar = (AsyncResult)smo.QueueCall(CallMethod2, args, callback, state);
-			return ar;}
+			return smo.QueueCall(CallMethod2, args, callback, state);}
 		
 		public int EndMethod2(IAsyncResult ar){
 			AsyncResult m = (AsyncResult)ar;
@@ -126,8 +123,7 @@ namespace myAsyncUIBusinessLayer{
 		public IAsyncResult BeginGetNextChunk(int chunksize, AsyncCallback callback, object state){
 			object[] args = new object[]{chunksize};
 			AsyncHelper smo = new AsyncHelper();
-			AsyncResult ar = (AsyncResult)smo.QueueCall(CallGetNextChunk, args, callback, state);
-			return ar;}
+			return smo.QueueCall(CallGetNextChunk, args, callback, state);}
 		
 		public Customer[] EndGetNextChunk(IAsyncResult ar){
 			AsyncResult m = (AsyncResult)ar;

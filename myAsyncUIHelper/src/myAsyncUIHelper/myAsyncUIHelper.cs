@@ -15,8 +15,7 @@ namespace myAsyncUIHelper
 		{
 			AsyncResult ar = new AsyncResult();
 			ThreadClass tc = new ThreadClass(ar, d, par, cb, st);
-			Control ctr = null;
-			return InternalQueueCall(ctr, d, par, cb, st, tc, ar);
+			return InternalQueueCall(null, d, par, cb, st, tc, ar);
 		}
 		
 		private IAsyncResult InternalQueueCall(Control ctr, Delegate d, object[] par, AsyncCallback cb, object st, ThreadClass tc,AsyncResult ar)
