@@ -27,7 +27,7 @@ namespace myAsyncUIHelper3
 
 		
 		protected AsyncCallback m_AsyncCallBack = null;
-		protected ISynchronizeInvoke m_Asychronizer = null;
+		protected ISynchronizeInvoke m_Asynchronizer = null;
 
 
 		public AsynchronizerResult(Delegate method, object[] args, AsyncCallback cb, object AsyncState, ISynchronizeInvoke async, Control ctr)
@@ -38,7 +38,7 @@ namespace myAsyncUIHelper3
 			m_Event = new ManualResetEvent(false);
 			m_Completed = false;
 			m_AsyncCallBack = cb;
-			m_Asychronizer = async;
+			m_Asynchronizer = async;
 			m_Control = ctr;
 
 			if(m_Control!= null) 
@@ -128,7 +128,7 @@ namespace myAsyncUIHelper3
 		{
 			get
 			{
-				return m_Asychronizer;
+				return m_Asynchronizer;
 			}
 		
 		}
